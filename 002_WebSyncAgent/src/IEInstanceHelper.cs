@@ -1,0 +1,193 @@
+using Microsoft.Win32;
+using SHDocVw;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System;
+using System.Collections.Generic;
+
+namespace WebSyncAgent
+{
+    public class IEInstanceHelper
+    {
+        /// <summary>
+        /// Stands in for the optional COM arguments of Navigate2, which must be passed by ref.
+        /// </summary>
+        static object _missing = Type.Missing;
+
+        public static List<string> get_desktop_ie_address_List()
+        {
+            List<string> ieList = new List<string>();
+            var shellWindows = new ShellWindowsClass();
+            // ShellWindows also lists File Explorer windows, so only entries whose host executable
+            // is iexplore are kept.
+            foreach (InternetExplorer ie in shellWindows)
+            {
+                var fileName = Path.GetFileNameWithoutExtension(ie.FullName).ToLower();
+                if (fileName.Equals("iexplore"))
+                {
+                    ieList.Add(ie.LocationURL);
+                }
+            }
+            return ieList;
+        }
+
+        private static InternetExplorer open_internet_explorer_instance(string url)
+        {
+            LogWriter<IEInstanceHelper>.log_info("enter", "open_internet_explorer_instance");
+            InternetExplorer ie = new InternetExplorerClass();
+            object urlobj = url;
+            object headers = System.Reflection.Missing.Value;
+            ie.Navigate2(ref urlobj, ref _missing, ref _missing, ref _missing, ref headers);
+            // An automation-created instance starts hidden until Visible is set.
+            ie.Visible = true;
+            LogWriter<IEInstanceHelper>.log_info("quit", "open_internet_explorer_instance");
+            return ie;
+        }
+        
+        private  static void open_new_internet_explorer_tab(InternetExplorer ie, string url)
+        {
+            LogWriter<IEInstanceHelper>.log_info("enter", "open_new_internet_explorer_tab");
+            object urlobj = url;
+            // Passed as the Flags argument, so the URL opens in a new tab of this window.
+            object flag = BrowserNavConstants.navOpenInNewTab;
+            ie.Navigate2(ref urlobj, ref flag, ref _missing, ref _missing, ref _missing);
+            ie.Visible = true;
+            LogWriter<IEInstanceHelper>.log_info("quit", "open_new_internet_explorer_tab");
+        }
+        
+        /// <summary>
+        /// Opens or brings forward url. AssociationActivationMode is set to 2 for the duration of
+        /// the call and then restored. Returns false only when no usable first window exists.
+        /// </summary>
+        public static bool open_ie_address(string url)
+        {
+            bool ret = false;
+
+            LogWriter<IEInstanceHelper>.log_info("enter", "open_ie_address");
+            ShellWindows shellWindows = new ShellWindowsClass();
+
+            RegistryKey regBaseReditProhibitKey = null;
+            // Picks the registry view that matches the OS bitness, whatever the bitness of this
+            // process.
+            if (Environment.Is64BitOperatingSystem)
+            {
+                regBaseReditProhibitKey = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64);
+            }
+            else
+            {
+                regBaseReditProhibitKey = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry32);
+            }
+            string subKeyName = @"Software\Microsoft\Internet Explorer\Main";
+            RegistryKey skey = regBaseReditProhibitKey.OpenSubKey(subKeyName, true);
+
+            // If the value is absent or not a DWORD, the cast throws and is logged, and 0 is what
+            // gets restored.
+            int regValue = 0;
+            try
+            {
+                regValue = (int)skey.GetValue("AssociationActivationMode");
+            }
+            catch (Exception ex)
+            {
+                LogWriter<IEInstanceHelper>.log_error(ex.Message, ex.HResult, "open_ie_address");
+            }
+            skey.SetValue("AssociationActivationMode", 2, RegistryValueKind.DWord);
+
+            // With no shell windows at all, a new IE process is started.
+            if (shellWindows.Count == 0)
+            {
+                LogWriter<IEInstanceHelper>.log_info("shellWindows.Count == 0", "open_ie_address");
+                open_internet_explorer_instance(url);
+                ret = true;
+            }
+            else
+            {
+                LogWriter<IEInstanceHelper>.log_info("shellWindows.Count != 0", "open_ie_address");
+                bool isFind = false;
+                InternetExplorer findedIE = null;
+                // The loop has no break, so when several windows show url, the last one wins. The
+                // match is an exact string comparison.
+                foreach (InternetExplorer ie in shellWindows)
+                {
+                    if (ie.LocationURL == url)
+                    {
+                        isFind = true;
+                        findedIE = ie;
+                    }
+                }
+                
+                if (isFind == false)
+                {
+                    LogWriter<IEInstanceHelper>.log_info("!isFind", "open_ie_address");
+                    // Only the first shell window is tried. If it is not an InternetExplorer,
+                    // nothing opens and ret stays false.
+                    object item = shellWindows.Item(0);
+                    InternetExplorer ie1 = item as InternetExplorer;
+                    if (ie1 != null)
+                    {
+                        open_new_internet_explorer_tab(ie1, url);
+                        ret = true;
+                    }
+
+                }
+                else
+                {
+                    int retryCount = 0;
+                    if (findedIE != null)
+                    {
+                        bool active_fail = false;
+                        // active_fail becomes true on success. A failure advances retryCount
+                        // twice, so there are at most two attempts.
+                        while (active_fail == false && retryCount++ < 3)
+                        {
+                            try
+                            {
+                                LogWriter<IEInstanceHelper>.log_info(string.Format("now to active {0}", url), "open_ie_address");
+                                IntPtr iptr = new IntPtr(findedIE.HWND);
+                                new WebSyncAgent.TabActivator(iptr).ActivateByTabsUrl(url);
+                                active_fail = true;
+                                LogWriter<IEInstanceHelper>.log_info("Activate successfully", "open_ie_address");
+                            }
+                            catch (Exception ex)
+                            {
+                                LogWriter<IEInstanceHelper>.log_error(ex.Message, ex.HResult, "open_ie_address");
+                                retryCount++;
+                                Thread.Sleep(20);
+                            }
+                        }
+                    }
+                    // Reported as success even if every activation attempt failed.
+                    ret = true;
+                }
+            }
+
+            // An exception earlier in the method skips this restore and the Close.
+            skey.SetValue("AssociationActivationMode", regValue, RegistryValueKind.DWord);
+            skey.Close();
+
+            return ret;
+        }
+
+        /// <summary>
+        /// Bit flags for the Flags argument of Navigate2. They may be combined with bitwise OR.
+        /// </summary>
+        public enum BrowserNavConstants
+        {
+            navOpenInNewWindow = 0x1,
+            navNoHistory = 0x2,
+            navNoReadFromCache = 0x4,
+            navNoWriteToCache = 0x8,
+            navAllowAutosearch = 0x10,
+            navBrowserBar = 0x20,
+            navHyperlink = 0x40,
+            navEnforceRestricted = 0x80,
+            navNewWindowsManaged = 0x0100,
+            navUntrustedForDownload = 0x0200,
+            navTrustedForActiveX = 0x0400,
+            navOpenInNewTab = 0x0800,
+            navOpenInBackgroundTab = 0x1000,
+            navKeepWordWheelText = 0x2000,
+        };
+    }
+}
