@@ -77,8 +77,8 @@ namespace WebSyncAgent
                     break;
 
                 case "0407":  //Germany
-                    m_lan_str.ToastHeadingText = "Zuletzt betrachtete Android-Webseite Zum";
-                    m_lan_str.ToastBodyWrapText = "Öffnen dieser Webseite berühren";
+                    m_lan_str.ToastHeadingText = "Zuletzt betrachtete Android-Webseite";
+                    m_lan_str.ToastBodyWrapText = "Zum Öffnen dieser Webseite berühren";
                     break;
 
                 case "0c0a":  //Spain
