@@ -104,9 +104,9 @@ namespace WiFiSyncAgent
                             if (false == IsSourceFileNewer(item as PortableDeviceFile, finfo))
                             {
                                 dataTime = finfo.LastWriteTime;
-                                // PC copy already matches the phone, so no download; returns false
-                                // but reports the PC file's time through dataTime.
-                                return retVal;
+                                // PC copy already matches the phone, so no download; the folder was
+                                // reachable, so true, with the PC file's time through dataTime.
+                                return true;
                             }
                         }
 
@@ -294,18 +294,16 @@ namespace WiFiSyncAgent
                 if (false == findOurFolder)
                 {
                     //CREATE TARGET FOLDER!
-                    tmpTarget.CreateFolder(targetFolderName);
+                    tmpTarget = tmpTarget.CreateFolder(targetFolderName);
 
                     // Gives the device time to register the new folder before Refresh; without the
                     // wait the listing may not yet show it.
                     System.Threading.Thread.Sleep(1000);
 
-                    //Update RootFolder For WindowsPortableDrive!
+                    //Update The New Folder For WindowsPortableDrive!
                     tmpTarget.Refresh();
                 }
 
-                // When the folder had to be created, this is the root storage itself rather than
-                // the new subfolder, so callers write into the root.
                 folder = tmpTarget;
             }
             retVal = true;
