@@ -34,9 +34,9 @@ public class PortableDeviceFile : PortableDeviceObject
 		PortableDeviceApiLib.IStream wpdStream;
 		uint optimalBufferSize = 0;
 		IntPtr bytesRead = Marshal.AllocCoTaskMem(sizeof(int));
-		this._device.Connect();
 		try
 		{
+			this._device.Connect();
 			this._device.GetContent().Transfer(out resources);
 			resources.GetStream(base.Id, ref PortableDevice.WPD_RESOURCE_DEFAULT, PortableDevice.STGM_READ, ref optimalBufferSize, out wpdStream);
 			System.Runtime.InteropServices.ComTypes.IStream stream = (System.Runtime.InteropServices.ComTypes.IStream)wpdStream;
