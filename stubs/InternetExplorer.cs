@@ -6,7 +6,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Windows.Automation;
 using Microsoft.Win32;
 
 namespace SHDocVw
