@@ -19,6 +19,7 @@ public class IEInstanceHelperTests
     [Fact]
     public void ListGivesEveryIEAddressButNotFileExplorerWindows()
     {
+        ShellWindowsClass.OpenFileExplorer(@"C:\Windows");
         IEInstanceHelper.open_ie_address("http://a.example/");
         IEInstanceHelper.open_ie_address("http://b.example/");
         ShellWindowsClass.OpenFileExplorer(@"C:\Users");

@@ -58,7 +58,8 @@ namespace WebSyncAgent
         
         /// <summary>
         /// Opens or brings forward url. AssociationActivationMode is set to 2 for the duration of
-        /// the call and then restored. Returns false only when no usable first window exists.
+        /// the call and then restored. Returns true once url is open, also when bringing its tab
+        /// forward failed.
         /// </summary>
         public static bool open_ie_address(string url)
         {
@@ -120,15 +121,25 @@ namespace WebSyncAgent
                 if (isFind == false)
                 {
                     LogWriter<IEInstanceHelper>.log_info("!isFind", "open_ie_address");
-                    // Only the first shell window is tried. If it is not an InternetExplorer,
-                    // nothing opens and ret stays false.
-                    object item = shellWindows.Item(0);
-                    InternetExplorer ie1 = item as InternetExplorer;
+                    // The first IE window gets the new tab; File Explorer windows are passed over,
+                    // and with none of IE's a new IE process is started.
+                    InternetExplorer ie1 = null;
+                    foreach (InternetExplorer ie in shellWindows)
+                    {
+                        if (ie1 == null && Path.GetFileNameWithoutExtension(ie.FullName).ToLower().Equals("iexplore"))
+                        {
+                            ie1 = ie;
+                        }
+                    }
                     if (ie1 != null)
                     {
                         open_new_internet_explorer_tab(ie1, url);
-                        ret = true;
                     }
+                    else
+                    {
+                        open_internet_explorer_instance(url);
+                    }
+                    ret = true;
 
                 }
                 else
@@ -162,9 +173,10 @@ namespace WebSyncAgent
                 }
             }
 
-            // An exception earlier in the method skips this restore and the Close.
+            // An exception earlier in the method skips this restore and the Closes.
             skey.SetValue("AssociationActivationMode", regValue, RegistryValueKind.DWord);
             skey.Close();
+            regBaseReditProhibitKey.Close();
 
             return ret;
         }
