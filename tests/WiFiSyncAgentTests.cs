@@ -128,6 +128,56 @@ public class MessageQueueTests
     }
 
     [Fact]
+    public void MessagesPassWholeBetweenAWriterAndAReaderAtOnce()
+    {
+        MessageQueue<string> queue = new MessageQueue<string>();
+        Thread writer = new Thread(() =>
+        {
+            for (int i = 0; i < 200000; i++)
+            {
+                queue.en_queue(i.ToString());
+            }
+        });
+        writer.IsBackground = true;
+        writer.Start();
+        for (int i = 0; i < 200000; i++)
+        {
+            string item;
+            Assert.Equal(0, queue.de_queue(out item, TimeSpan.FromSeconds(1)));
+            Assert.Equal(i.ToString(), item);
+        }
+    }
+
+    [Fact]
+    public void CloseWakesAReaderOnAnEmptyAndAWriterOnAFullQueue()
+    {
+        MessageQueue<string> queue = new MessageQueue<string>();
+        int read = 0;
+        string item;
+        Thread reader = new Thread(() => read = queue.de_queue(out item));
+        reader.IsBackground = true;
+        reader.Start();
+        Thread.Sleep(50);
+        queue.close();
+        Assert.True(reader.Join(1000));
+        Assert.Equal(-1, read);
+
+        queue.open();
+        for (int i = 0; i < 1000; i++)
+        {
+            queue.en_queue("m");
+        }
+        int written = 0;
+        Thread writer = new Thread(() => written = queue.en_queue("one too many"));
+        writer.IsBackground = true;
+        writer.Start();
+        Thread.Sleep(50);
+        queue.close();
+        Assert.True(writer.Join(1000));
+        Assert.Equal(-1, written);
+    }
+
+    [Fact]
     public void TimeLimitRunsOutOnAnEmptyAndOnAFullQueue()
     {
         MessageQueue<string> queue = new MessageQueue<string>();

@@ -101,9 +101,9 @@ namespace WiFiSyncAgent
 
 
         // pre: _message ! = null && this->state_ = ACTIVATED
-        // post: waits while the queue is full (forever if span <= zero, otherwise
-        //       up to span), then puts the message to the queue and returns the
-        //       number of messages on the queue
+        // post: waits while the queue is full (until it is closed if span <= zero,
+        //       otherwise up to span), then puts the message to the queue and returns
+        //       the number of messages on the queue
         public int en_queue(TMessage _message, TimeSpan _span)
         {
             //-------------------------------------------------------------------
@@ -141,7 +141,12 @@ namespace WiFiSyncAgent
         //       and return the number of this queue
         private int en_queue_i(TMessage _message)
         {
-            dataList_.Add(_message);
+            // Writers and readers hold different locks, so the list itself is locked while it
+            // changes.
+            lock (dataList_)
+            {
+                dataList_.Add(_message);
+            }
             // If the signal fails, the message stays in the list but the caller still gets -1.
             if (signal_dequeue_waiters() == -1)
                 return -1;
@@ -203,8 +208,11 @@ namespace WiFiSyncAgent
         {
             // wait_not_empty_cond returned 0, so the list holds at least one message and index 0
             // is the oldest.
-            _firstItem = dataList_[0];
-            dataList_.RemoveAt(0);
+            lock (dataList_)
+            {
+                _firstItem = dataList_[0];
+                dataList_.RemoveAt(0);
+            }
 
             if (signal_enqueue_waiters() == -1)
                 return -1;
@@ -238,7 +246,8 @@ namespace WiFiSyncAgent
                         isSucceeded = NotFullWaitHandle_.WaitOne(_span);
                 }
 
-                if (!isSucceeded)
+                // A close or de_activate while waiting wakes the waiter, which then gives up.
+                if (!isSucceeded || state_ == QueueState.DEACTIVATED)
                 {
                     result = -1;
                     break;
@@ -287,7 +296,8 @@ namespace WiFiSyncAgent
                         isSucceeded = NotEmptyWaitHandle_.WaitOne(_span);
                 }
 
-                if (!isSucceeded)
+                // A close or de_activate while waiting wakes the waiter, which then gives up.
+                if (!isSucceeded || state_ == QueueState.DEACTIVATED)
                 {
                     result = -1;
                     break;
@@ -322,6 +332,9 @@ namespace WiFiSyncAgent
             if (state_ != QueueState.DEACTIVATED)
             {
                 state_ = QueueState.DEACTIVATED;
+                // Wakes a reader waiting on an empty queue and a writer waiting on a full one.
+                signal_dequeue_waiters();
+                signal_enqueue_waiters();
             }
 
 
