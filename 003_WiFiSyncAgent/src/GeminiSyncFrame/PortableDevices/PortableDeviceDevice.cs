@@ -27,11 +27,14 @@ public class PortableDeviceDevice : PortableDeviceFolder
 				// Joins device and root storage names with a backslash, e.g. "Phone" and "Card"
 				// give "Phone\Card".
 				result = string.Format("{0}\\{1}", base.Name, rootStorage.Name);
-				this._device.Disconnect();
 			}
 			catch (System.Exception ex)
 			{
 				throw ex;
+			}
+			finally
+			{
+				this._device.Disconnect();
 			}
 			return result;
 		}
@@ -47,11 +50,14 @@ public class PortableDeviceDevice : PortableDeviceFolder
 				// Each read of this property opens and closes its own connection.
 				this._device.Connect();
 				rootStorage = this._device.GetRootStorage();
-				this._device.Disconnect();
 			}
 			catch (System.Exception ex)
 			{
 				throw ex;
+			}
+			finally
+			{
+				this._device.Disconnect();
 			}
 			return rootStorage;
 		}
@@ -72,11 +78,14 @@ public class PortableDeviceDevice : PortableDeviceFolder
 			base.Files.Clear();
 			this._device.Connect();
 			this._device.GetDeviceContents(this);
-			this._device.Disconnect();
 		}
 		catch (System.Exception e)
 		{
 			System.Console.WriteLine(e.ToString());
+		}
+		finally
+		{
+			this._device.Disconnect();
 		}
 	}
 }

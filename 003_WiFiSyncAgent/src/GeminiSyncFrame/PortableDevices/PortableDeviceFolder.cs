@@ -31,8 +31,14 @@ public class PortableDeviceFolder : PortableDeviceObject
 	{
 		this._files.Clear();
 		this._device.Connect();
-		this._device.GetDeviceContents(this);
-		this._device.Disconnect();
+		try
+		{
+			this._device.GetDeviceContents(this);
+		}
+		finally
+		{
+			this._device.Disconnect();
+		}
 	}
 
 	public PortableDeviceFolder CreateFolder(string name)
