@@ -27,11 +27,11 @@ namespace AppVisibilityNotifyLib {
         /// Unadvises the sink and releases the native instance; later calls do nothing.
         /// </summary>
         private unsafe void ReleaseNativeInstance() {
-            if (nativieInstance_ == null) {
+            if (nativeInstance_ == null) {
                 return;
             }
-            IntPtr unknown = (IntPtr)nativieInstance_;
-            nativieInstance_ = null;
+            IntPtr unknown = (IntPtr)nativeInstance_;
+            nativeInstance_ = null;
             ((IAppVisibility)Marshal.GetObjectForIUnknown(unknown)).Unadvise(adviseCookie_);
             Marshal.Release(unknown);
         }

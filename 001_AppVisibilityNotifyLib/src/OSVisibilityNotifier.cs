@@ -4,9 +4,9 @@ using System.Runtime.InteropServices;
 
 namespace AppVisibilityNotifyLib {
     public sealed partial class OSVisibilityNotifier : IDisposable {
-        private unsafe IUnknown* nativieInstance_;
+        private unsafe IUnknown* nativeInstance_;
         private Action<bool> launcherVisibilityChanged_;
-        private Action<bool> AppVisibilityOnMonitorChanged_;
+        private Action<bool> appVisibilityOnMonitorChanged_;
 
         private void Destroy() {
             GC.SuppressFinalize(this);
@@ -14,8 +14,8 @@ namespace AppVisibilityNotifyLib {
         }
 
         public Action<bool> AppVisibilityOnMonitorChanged {
-            get { return AppVisibilityOnMonitorChanged_; }
-            set { AppVisibilityOnMonitorChanged_ = value; }
+            get { return appVisibilityOnMonitorChanged_; }
+            set { appVisibilityOnMonitorChanged_ = value; }
         }
 
         public Action<bool> LauncherVisibilityChanged {
@@ -27,11 +27,11 @@ namespace AppVisibilityNotifyLib {
         /// The wrapper takes the native pointer as given and releases it when disposed.
         /// </summary>
         internal unsafe OSVisibilityNotifier(IUnknown* source) {
-            nativieInstance_ = source;
+            nativeInstance_ = source;
         }
 
         internal unsafe IUnknown* GetNativeContent() {
-            return nativieInstance_;
+            return nativeInstance_;
         }
 
         /// <summary>
@@ -46,9 +46,9 @@ namespace AppVisibilityNotifyLib {
         /// <summary>
         /// Same rule: a missing callback means the change is ignored.
         /// </summary>
-        internal void OnAppVisibilityOnMonitorChanged([MarshalAs(UnmanagedType.U1)] bool isVissible) {
-            if (AppVisibilityOnMonitorChanged_ != null) {
-                AppVisibilityOnMonitorChanged_(isVissible);
+        internal void OnAppVisibilityOnMonitorChanged([MarshalAs(UnmanagedType.U1)] bool isVisible) {
+            if (appVisibilityOnMonitorChanged_ != null) {
+                appVisibilityOnMonitorChanged_(isVisible);
             }
         }
 
