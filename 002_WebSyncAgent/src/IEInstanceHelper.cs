@@ -37,8 +37,7 @@ namespace WebSyncAgent
             LogWriter<IEInstanceHelper>.log_info("enter", "open_internet_explorer_instance");
             InternetExplorer ie = new InternetExplorerClass();
             object urlobj = url;
-            object headers = System.Reflection.Missing.Value;
-            ie.Navigate2(ref urlobj, ref _missing, ref _missing, ref _missing, ref headers);
+            ie.Navigate2(ref urlobj, ref _missing, ref _missing, ref _missing, ref _missing);
             // An automation-created instance starts hidden until Visible is set.
             ie.Visible = true;
             LogWriter<IEInstanceHelper>.log_info("quit", "open_internet_explorer_instance");
@@ -68,32 +67,32 @@ namespace WebSyncAgent
             LogWriter<IEInstanceHelper>.log_info("enter", "open_ie_address");
             ShellWindows shellWindows = new ShellWindowsClass();
 
-            RegistryKey regBaseReditProhibitKey = null;
+            RegistryKey currentUserKey = null;
             // Picks the registry view that matches the OS bitness, whatever the bitness of this
             // process.
             if (Environment.Is64BitOperatingSystem)
             {
-                regBaseReditProhibitKey = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64);
+                currentUserKey = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64);
             }
             else
             {
-                regBaseReditProhibitKey = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry32);
+                currentUserKey = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry32);
             }
             string subKeyName = @"Software\Microsoft\Internet Explorer\Main";
-            RegistryKey skey = regBaseReditProhibitKey.OpenSubKey(subKeyName, true);
+            RegistryKey mainKey = currentUserKey.OpenSubKey(subKeyName, true);
 
             // If the value is absent or not a DWORD, the cast throws and is logged, and 0 is what
             // gets restored.
             int regValue = 0;
             try
             {
-                regValue = (int)skey.GetValue("AssociationActivationMode");
+                regValue = (int)mainKey.GetValue("AssociationActivationMode");
             }
             catch (Exception ex)
             {
                 LogWriter<IEInstanceHelper>.log_error(ex.Message, ex.HResult, "open_ie_address");
             }
-            skey.SetValue("AssociationActivationMode", 2, RegistryValueKind.DWord);
+            mainKey.SetValue("AssociationActivationMode", 2, RegistryValueKind.DWord);
 
             // With no shell windows at all, a new IE process is started.
             if (shellWindows.Count == 0)
@@ -105,35 +104,35 @@ namespace WebSyncAgent
             else
             {
                 LogWriter<IEInstanceHelper>.log_info("shellWindows.Count != 0", "open_ie_address");
-                bool isFind = false;
-                InternetExplorer findedIE = null;
+                bool isFound = false;
+                InternetExplorer foundIE = null;
                 // The loop has no break, so when several windows show url, the last one wins. The
                 // match is an exact string comparison.
                 foreach (InternetExplorer ie in shellWindows)
                 {
                     if (ie.LocationURL == url)
                     {
-                        isFind = true;
-                        findedIE = ie;
+                        isFound = true;
+                        foundIE = ie;
                     }
                 }
                 
-                if (isFind == false)
+                if (isFound == false)
                 {
                     LogWriter<IEInstanceHelper>.log_info("!isFind", "open_ie_address");
                     // The first IE window gets the new tab; File Explorer windows are passed over,
                     // and with none of IE's a new IE process is started.
-                    InternetExplorer ie1 = null;
+                    InternetExplorer firstIE = null;
                     foreach (InternetExplorer ie in shellWindows)
                     {
-                        if (ie1 == null && Path.GetFileNameWithoutExtension(ie.FullName).ToLower().Equals("iexplore"))
+                        if (firstIE == null && Path.GetFileNameWithoutExtension(ie.FullName).ToLower().Equals("iexplore"))
                         {
-                            ie1 = ie;
+                            firstIE = ie;
                         }
                     }
-                    if (ie1 != null)
+                    if (firstIE != null)
                     {
-                        open_new_internet_explorer_tab(ie1, url);
+                        open_new_internet_explorer_tab(firstIE, url);
                     }
                     else
                     {
@@ -145,19 +144,18 @@ namespace WebSyncAgent
                 else
                 {
                     int retryCount = 0;
-                    if (findedIE != null)
+                    if (foundIE != null)
                     {
-                        bool active_fail = false;
-                        // active_fail becomes true on success. A failure advances retryCount
-                        // twice, so there are at most two attempts.
-                        while (active_fail == false && retryCount++ < 3)
+                        bool activated = false;
+                        // A failure advances retryCount twice, so there are at most two attempts.
+                        while (activated == false && retryCount++ < 3)
                         {
                             try
                             {
                                 LogWriter<IEInstanceHelper>.log_info(string.Format("now to active {0}", url), "open_ie_address");
-                                IntPtr iptr = new IntPtr(findedIE.HWND);
-                                new WebSyncAgent.TabActivator(iptr).ActivateByTabsUrl(url);
-                                active_fail = true;
+                                IntPtr iptr = new IntPtr(foundIE.HWND);
+                                new TabActivator(iptr).ActivateByTabsUrl(url);
+                                activated = true;
                                 LogWriter<IEInstanceHelper>.log_info("Activate successfully", "open_ie_address");
                             }
                             catch (Exception ex)
@@ -174,9 +172,9 @@ namespace WebSyncAgent
             }
 
             // An exception earlier in the method skips this restore and the Closes.
-            skey.SetValue("AssociationActivationMode", regValue, RegistryValueKind.DWord);
-            skey.Close();
-            regBaseReditProhibitKey.Close();
+            mainKey.SetValue("AssociationActivationMode", regValue, RegistryValueKind.DWord);
+            mainKey.Close();
+            currentUserKey.Close();
 
             return ret;
         }
