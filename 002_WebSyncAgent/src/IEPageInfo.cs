@@ -45,12 +45,12 @@ namespace WebSyncAgent
                     if (FocusAddress == addr)
                     {
                         builder.AppendFormat("<{0} url=\"{1}\" focus=\"{2}\" />\r\n"
-                            , _rootHeader, urlEncode(addr), "1");
+                            , _rootHeader, xmlEncode(addr), "1");
                     }
                     else
                     {
                         builder.AppendFormat("<{0} url=\"{1}\" focus=\"{2}\" />\r\n"
-                            , _rootHeader, urlEncode(addr), "0");
+                            , _rootHeader, xmlEncode(addr), "0");
                     }
                 }
                 builder.AppendFormat("</{0}s>\r\n", _rootHeader);
@@ -58,7 +58,7 @@ namespace WebSyncAgent
             return builder.ToString();
         }
 
-        private string urlEncode(string originalAddress)
+        private string xmlEncode(string originalAddress)
         {
             // Ampersands must be escaped first; if this ran after the other replacements, the "&"
             // inside "&quot;", "&lt;" and the rest would be escaped again, giving "&amp;quot;".

@@ -12,24 +12,23 @@ namespace WebSyncAgent
         /// </summary>
         public static bool IsChangedToAndriod(out bool androidOn)
         {
-            bool bRet = false;
             androidOn = false;
-            return bRet;
+            return false;
 
         }
 
-        private static int ParserMethodStr(string szMethod)
+        private static int ParseMethodStr(string szMethod)
         {
-            byte[] bResult = Encoding.Default.GetBytes(szMethod);
-            string ss = "";
-            foreach (byte bb in bResult)
+            byte[] bytes = Encoding.Default.GetBytes(szMethod);
+            string hexText = "";
+            foreach (byte b in bytes)
             {
-                ss = ss + string.Format("{0:X2}", bb);
+                hexText = hexText + string.Format("{0:X2}", b);
             }
 
             // For ASCII text, "AB" gives "4142", so 16706; more than four bytes overflows and
             // throws.
-            return int.Parse(ss, System.Globalization.NumberStyles.HexNumber);
+            return int.Parse(hexText, System.Globalization.NumberStyles.HexNumber);
         }
         
     }
