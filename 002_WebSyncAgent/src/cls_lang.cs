@@ -5,7 +5,7 @@ namespace WebSyncAgent
 {
     public class cls_lang
     {
-        [System.Runtime.InteropServices.DllImport("kernel32.dll ", EntryPoint = "GetUserDefaultUILanguage")]
+        [System.Runtime.InteropServices.DllImport("kernel32.dll", EntryPoint = "GetUserDefaultUILanguage")]
 
         public static extern int GetUserDefaultUILanguage();
 
@@ -22,14 +22,14 @@ namespace WebSyncAgent
                 // digits, so the last four are the key. Example: 1033 gives "00000409", which
                 // becomes "0409".
                 string lan = GetUserDefaultUILanguage().ToString("x8").Substring(4, 4);
-                my_get_lang_string(lan);
+                set_lang_string(lan);
             }
             catch (Exception ex)
             {
                 System.Diagnostics.Debug.Write("Error: cls_lang() - {0}", ex.StackTrace);
 
                 // Falls back to the user-default key, which carries the English texts.
-                my_get_lang_string("0400");
+                set_lang_string("0400");
             }
         }
 
@@ -38,7 +38,7 @@ namespace WebSyncAgent
         /// "0C0A". An ID that is not listed uses the English default, so a new language needs its
         /// own case here.
         /// </summary>
-        private void my_get_lang_string(string p_ID)
+        private void set_lang_string(string p_ID)
         {
             switch (p_ID)
             {
@@ -153,18 +153,18 @@ namespace WebSyncAgent
             }
         }
 
-        private string _toastBodyWapText = "android is here";
+        private string _toastBodyWrapText = "android is here";
         public string ToastBodyWrapText
         {
             get
             {
-                return _toastBodyWapText;
+                return _toastBodyWrapText;
             }
             set
             {
-                if (_toastBodyWapText != value)
+                if (_toastBodyWrapText != value)
                 {
-                    _toastBodyWapText = value;
+                    _toastBodyWrapText = value;
                 }
             }
         }
