@@ -6,7 +6,7 @@ using System.Threading;
 namespace WiFiSyncAgent
 {
     /******************************************************************
-  This queue is a a bounded blocking queue derived from ACE(ADAPTIVE
+  This queue is a bounded blocking queue derived from ACE(ADAPTIVE
   Communication Environment)
  ******************************************************************/
     public class MessageQueue<TMessage> where TMessage : class
@@ -94,9 +94,7 @@ namespace WiFiSyncAgent
         public int en_queue(TMessage _message)
         {
             // TimeSpan.Zero here means wait without limit, not return at once when full.
-            TimeSpan span = TimeSpan.Zero;
-
-            return en_queue(_message, span);
+            return en_queue(_message, TimeSpan.Zero);
         }
 
 
@@ -241,7 +239,7 @@ namespace WiFiSyncAgent
                     // wait until message is dequeued
                     // wait forever
                     if (_span <= TimeSpan.Zero)
-                        isSucceeded = NotFullWaitHandle_.WaitOne(-1);
+                        isSucceeded = NotFullWaitHandle_.WaitOne(Timeout.Infinite);
                     else // wait with timeout
                         isSucceeded = NotFullWaitHandle_.WaitOne(_span);
                 }
@@ -291,7 +289,7 @@ namespace WiFiSyncAgent
                 {
                     // wait forever
                     if (_span <= TimeSpan.Zero)
-                        isSucceeded = NotEmptyWaitHandle_.WaitOne(-1);
+                        isSucceeded = NotEmptyWaitHandle_.WaitOne(Timeout.Infinite);
                     else
                         isSucceeded = NotEmptyWaitHandle_.WaitOne(_span);
                 }
