@@ -178,7 +178,7 @@ namespace WiFiSyncAgent
                 }
                 else
                 {
-                    //DELETE EXSITED FILE
+                    //DELETE EXISTING FILE
                     theSameFile.Delete();
                     // Short pause so the device finishes removing the old object before a file
                     // with the same name is copied in; copying immediately can collide with the
@@ -227,7 +227,7 @@ namespace WiFiSyncAgent
                 }
                 else
                 {
-                    //DELETE EXSITED FILE
+                    //DELETE EXISTING FILE
                     theSameFile.Delete();
                     System.Threading.Thread.Sleep(150);
 
@@ -273,12 +273,12 @@ namespace WiFiSyncAgent
             PortableDeviceFolder tmpTarget = rootFolder;
 
             // READ DIRECTORY of THE ROOT!!
-            bool findOurFolder = false;
+            bool foundOurFolder = false;
             foreach (PortableDeviceObject folderItem in tmpTarget.Files)
             {
                 if (folderItem.Name == targetFolderName)
                 {
-                    findOurFolder = true;
+                    foundOurFolder = true;
                     // If an entry with the target name is a file rather than a folder, the cast
                     // yields null and the later assignment hands out a null folder while still
                     // reporting success.
@@ -291,7 +291,7 @@ namespace WiFiSyncAgent
             lock (this)
             {
                 //IF NOT EXIST
-                if (false == findOurFolder)
+                if (false == foundOurFolder)
                 {
                     //CREATE TARGET FOLDER!
                     tmpTarget = tmpTarget.CreateFolder(targetFolderName);
@@ -351,14 +351,14 @@ namespace WiFiSyncAgent
                     return retVal;
                 }
 
-                PortableDeviceStorage sdCard = GetSpace(device, segs[1]);
-                if (sdCard == null)
+                PortableDeviceStorage storage = GetSpace(device, segs[1]);
+                if (storage == null)
                 {
                     return retVal;
                 }
 
-                sdCard.Refresh();
-                PortableDeviceFolder tmpTarget = sdCard;
+                storage.Refresh();
+                PortableDeviceFolder tmpTarget = storage;
                 for (int i = 2; i < segs.Length; i++)
                 {
                     bool exist = false;
@@ -442,18 +442,18 @@ namespace WiFiSyncAgent
                     if (File.Exists(target))
                     {
                         FileInfo finfo = new FileInfo(target);
-                        PortableDeviceFile device = item as PortableDeviceFile;
+                        PortableDeviceFile androidFile = item as PortableDeviceFile;
 
                         //CHECK WITH DATATIME
-                        if (IsSourceFileNewer(device, finfo))
+                        if (IsSourceFileNewer(androidFile, finfo))
                         {
-                            device.Download(target);
+                            androidFile.Download(target);
                         }
                     }
                     else
                     {
-                        PortableDeviceFile device = item as PortableDeviceFile;
-                        device.Download(target);
+                        PortableDeviceFile androidFile = item as PortableDeviceFile;
+                        androidFile.Download(target);
                     }
                 }
             }
@@ -472,8 +472,7 @@ namespace WiFiSyncAgent
             else
             {
                 DateTime androidFileLastWriteTime;
-                bool convertRes = TimeConvertFromAndroid(androidFile.Date, out androidFileLastWriteTime);
-                if (convertRes)
+                if (TimeConvertFromAndroid(androidFile.Date, out androidFileLastWriteTime))
                 {
                     // Any difference counts as newer, so a PC copy that is later than the phone's
                     // still gets overwritten; this keeps the two sides mirrored rather than
@@ -489,7 +488,7 @@ namespace WiFiSyncAgent
             return retVal;
         }
 
-        private static bool TimeConvertFromAndroid(string p, out DateTime ret)
+        private static bool TimeConvertFromAndroid(string androidDate, out DateTime ret)
         {
             bool retVal = false;
 
@@ -500,21 +499,21 @@ namespace WiFiSyncAgent
                 // split by '/', then day, hour, minute, second split by ':'. A field that fails to
                 // parse stays 0, and a zero month or day makes the DateTime constructor throw,
                 // which is rethrown to the caller.
-                string[] timeGroup = p.Split('/');
+                string[] timeGroup = androidDate.Split('/');
                 string[] timeSpanGroup = timeGroup[2].Split(':');
 
-                int[] myTime = new int[6];
-                int.TryParse(timeGroup[0], out myTime[0]);
-                int.TryParse(timeGroup[1], out myTime[1]);
-                int.TryParse(timeSpanGroup[0], out myTime[2]);
-                int.TryParse(timeSpanGroup[1], out myTime[3]);
-                int.TryParse(timeSpanGroup[2], out myTime[4]);
-                string[] tmp = timeSpanGroup[3].Split('.');
-                int.TryParse(tmp[0], out myTime[5]);
+                int[] timeParts = new int[6];
+                int.TryParse(timeGroup[0], out timeParts[0]);
+                int.TryParse(timeGroup[1], out timeParts[1]);
+                int.TryParse(timeSpanGroup[0], out timeParts[2]);
+                int.TryParse(timeSpanGroup[1], out timeParts[3]);
+                int.TryParse(timeSpanGroup[2], out timeParts[4]);
+                string[] secondParts = timeSpanGroup[3].Split('.');
+                int.TryParse(secondParts[0], out timeParts[5]);
 
                 // Only date and whole-second time are kept; anything after the '.' is discarded,
                 // so sub-second precision never reaches the PC file timestamp.
-                ret = new DateTime(myTime[0], myTime[1], myTime[2], myTime[3], myTime[4], myTime[5]);
+                ret = new DateTime(timeParts[0], timeParts[1], timeParts[2], timeParts[3], timeParts[4], timeParts[5]);
                 retVal = true;
             }
             catch (Exception e)
