@@ -23,13 +23,17 @@ namespace WebSyncAgent
             // is iexplore are kept.
             foreach (InternetExplorer ie in shellWindows)
             {
-                var fileName = Path.GetFileNameWithoutExtension(ie.FullName).ToLower();
-                if (fileName.Equals("iexplore"))
+                if (is_internet_explorer(ie))
                 {
                     ieList.Add(ie.LocationURL);
                 }
             }
             return ieList;
+        }
+
+        private static bool is_internet_explorer(InternetExplorer window)
+        {
+            return Path.GetFileNameWithoutExtension(window.FullName).ToLower().Equals("iexplore");
         }
 
         private static InternetExplorer open_internet_explorer_instance(string url)
@@ -125,9 +129,10 @@ namespace WebSyncAgent
                     InternetExplorer firstIE = null;
                     foreach (InternetExplorer ie in shellWindows)
                     {
-                        if (firstIE == null && Path.GetFileNameWithoutExtension(ie.FullName).ToLower().Equals("iexplore"))
+                        if (is_internet_explorer(ie))
                         {
                             firstIE = ie;
+                            break;
                         }
                     }
                     if (firstIE != null)
