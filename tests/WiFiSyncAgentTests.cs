@@ -152,29 +152,27 @@ public class MessageQueueTests
     public void CloseWakesAReaderOnAnEmptyAndAWriterOnAFullQueue()
     {
         MessageQueue<string> queue = new MessageQueue<string>();
-        int read = 0;
         string item;
-        Thread reader = new Thread(() => read = queue.de_queue(out item));
-        reader.IsBackground = true;
-        reader.Start();
-        Thread.Sleep(50);
-        queue.close();
-        Assert.True(reader.Join(1000));
-        Assert.Equal(-1, read);
+        Assert.Equal(-1, ResultWhenClosedWhileBlocked(queue, () => queue.de_queue(out item)));
 
         queue.open();
         for (int i = 0; i < 1000; i++)
         {
             queue.en_queue("m");
         }
-        int written = 0;
-        Thread writer = new Thread(() => written = queue.en_queue("one too many"));
-        writer.IsBackground = true;
-        writer.Start();
+        Assert.Equal(-1, ResultWhenClosedWhileBlocked(queue, () => queue.en_queue("one too many")));
+    }
+
+    private static int ResultWhenClosedWhileBlocked(MessageQueue<string> queue, Func<int> blockingCall)
+    {
+        int result = 0;
+        Thread caller = new Thread(() => result = blockingCall());
+        caller.IsBackground = true;
+        caller.Start();
         Thread.Sleep(50);
         queue.close();
-        Assert.True(writer.Join(1000));
-        Assert.Equal(-1, written);
+        Assert.True(caller.Join(1000));
+        return result;
     }
 
     [Fact]
